@@ -1,0 +1,26 @@
+using Microsoft.Extensions.DependencyInjection;
+using Mitevex.ResourceManagement.Abstractions.Providers;
+using Mitevex.ResourceManagement.Abstractions.Services;
+using Mitevex.ResourceManagement.Providers;
+using Mitevex.ResourceManagement.Services;
+
+namespace Mitevex.ResourceManagement;
+
+public static class Entry
+{
+    public static IServiceCollection AddDomain(this IServiceCollection serviceCollection)
+    {
+        serviceCollection.AddScoped<CryptoProIdentityProvider>();
+        serviceCollection.AddScoped<ResourceManagementIdentityProvider>();
+        
+        serviceCollection.AddScoped<IExternalIdentityProviderFactory, ExternalIdentityProviderFactory>();
+        
+        serviceCollection.AddScoped<IUserService, UserService>();
+        serviceCollection.AddScoped<IAuthService, AuthService>();
+        serviceCollection.AddScoped<IAuthorizationService, AuthorizationService>();
+        serviceCollection.AddScoped<ITenantService, TenantService>();
+        serviceCollection.AddScoped<ITokenService, TokenService>();
+
+        return serviceCollection;
+    }
+}
