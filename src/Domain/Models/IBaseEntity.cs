@@ -1,0 +1,10 @@
+namespace Mitevex.ResourceManagement.Domain.Models
+{
+    /// <summary>
+    /// Сущность с идентификатором
+    /// </summary>
+    public interface IBaseEntity
+    {
+        Guid Id { get; set; }
+    }
+}
