@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Mitevex.ResourceManagement.Abstractions.Providers;
 using Mitevex.ResourceManagement.Abstractions.Services;
 using Mitevex.ResourceManagement.Providers;
+using Mitevex.ResourceManagement.Repositories;
 using Mitevex.ResourceManagement.Services;
 
 namespace Mitevex.ResourceManagement;
@@ -20,6 +21,12 @@ public static class Entry
         serviceCollection.AddScoped<IAuthorizationService, AuthorizationService>();
         serviceCollection.AddScoped<ITenantService, TenantService>();
         serviceCollection.AddScoped<ITokenService, TokenService>();
+
+        serviceCollection.AddScoped<IDbContext>(sp => sp.GetRequiredService<SecurityDbContext>());
+        serviceCollection.AddScoped(typeof(IBaseRepository<>), typeof(BaseRepository<>));
+        serviceCollection.AddScoped<ITenantRepository, TenantRepository>();
+        serviceCollection.AddScoped<IAuthorizationRepository, AuthorizationRepository>();
+        serviceCollection.AddScoped<IRefreshTokenRepository, RefreshTokenRepository>();
 
         return serviceCollection;
     }
