@@ -147,7 +147,7 @@ namespace Mitevex.ResourceManagement.Providers
                         kvp => kvp.Value.ToString() ?? string.Empty)
                 };
                 
-                await _userService.CreateUserFromExternal(internalUser, sub);
+                internalUser = await _userService.CreateUserFromExternal(internalUser, sub);
             }
             else
             {

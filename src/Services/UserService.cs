@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 using Mitevex.ResourceManagement.Abstractions.Services;
 using Mitevex.ResourceManagement.Domain.Entities;
 using Mitevex.ResourceManagement.Domain.Models;
@@ -16,9 +17,10 @@ public class UserService : IUserService
         _authService = authService;
     }
 
-    public Task<UserInfo?> GetUserByExternalId(string externalId, Guid tenantId)
+    public async Task<UserInfo?> GetUserByExternalId(string externalId, Guid tenantId)
     {
-        return Task.FromResult<UserInfo?>(null);
+        var user = await _userManager.Users.FirstOrDefaultAsync(u => u.ExternalId == externalId && u.TenantId == tenantId);
+        return user == null ? null : await GetUserById(user.Id);
     }
 
     public async Task<UserInfo?> GetUserById(Guid userId)
@@ -48,6 +50,7 @@ public class UserService : IUserService
             UserName = userInfo.Username,
             Email = userInfo.Email,
             TenantId = userInfo.TenantId,
+            ExternalId = externalId,
             EmailConfirmed = true
         };
         

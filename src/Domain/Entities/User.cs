@@ -9,5 +9,6 @@ namespace Mitevex.ResourceManagement.Domain.Entities
     {
         public Guid TenantId { get; set; }
         public DateTimeOffset? LastLoginAt { get; set; }
+        public string? ExternalId { get; set; }
     }
 }
