@@ -29,9 +29,9 @@ namespace Mitevex.ResourceManagement.Providers
             if (user == null || user.TenantId != tenantId)
                 throw new UnauthorizedAccessException("Не корректные логин или пароль");
 
-            // 2. Проверить пароль
-            bool passwordValid = await _userManager.CheckPasswordAsync(user, password);
-            if (!passwordValid)
+            // 2. Проверить пароль с учетом неудачных попыток и блокировки
+            SignInResult signInResult = await _signInManager.CheckPasswordSignInAsync(user, password, lockoutOnFailure: true);
+            if (!signInResult.Succeeded)
                 throw new UnauthorizedAccessException("Не корректные логин или пароль");
 
             // 3. Обновить время последнего входа

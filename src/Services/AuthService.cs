@@ -138,9 +138,9 @@ public class AuthService : IAuthService
                 ExpiresIn = _tokenConfig.AccessTokenExpirationMinutes
             };
         }
-        catch
+        catch (Exception ex)
         {
-            _logger.LogError("Ошибка при обновлении токенов", []);
+            _logger.LogError(ex, "Ошибка при обновлении токенов", []);
         }
 
         return null;

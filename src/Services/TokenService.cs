@@ -169,6 +169,7 @@ public class TokenService : ITokenService
 
         token.IsUsed = true;
         token.UsedAt = DateTimeOffset.UtcNow;
+        token.UsedFromIp = usedFromIp;
         await _refreshTokenRepository.Update(token.Id, token);
         return true;
     }

@@ -82,7 +82,9 @@ public class UserService : IUserService
         if (claims.ContainsKey("preferred_username") && !string.IsNullOrEmpty(claims["preferred_username"].ToString()))
             user.UserName = claims["preferred_username"].ToString();
             
-        await _userManager.UpdateAsync(user);
+        var updateResult = await _userManager.UpdateAsync(user);
+        if (!updateResult.Succeeded)
+            throw new InvalidOperationException($"Failed to update user: {string.Join(", ", updateResult.Errors.Select(e => e.Description))}");
     }
 
     public async Task<List<string>> GetUserRoles(Guid userId)

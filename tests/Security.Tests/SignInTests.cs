@@ -58,6 +58,18 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task RepeatedWrongPasswordsLockTheAccount()
+    {
+        var (services, user, _, _) = await UserWithRole();
+        var auth = services.GetRequiredService<IAuthService>();
+
+        for (var attempt = 0; attempt < 5; attempt++)
+            Assert.Null(await auth.AuthenticateAsync(Login(user, "Wr0ngPassword!"), "127.0.0.1"));
+
+        Assert.Null(await auth.AuthenticateAsync(Login(user), "127.0.0.1"));
+    }
+
+    [Fact]
     public async Task RefreshGivesANewPairOnceAndNotAfterRevocation()
     {
         var (services, user, _, _) = await UserWithRole();

@@ -16,6 +16,7 @@ namespace Mitevex.ResourceManagement.Domain.Entities
         public string? Subject { get; set; }
         public bool IsUsed { get; set; }
         public DateTimeOffset? UsedAt { get; set; }
+        public string? UsedFromIp { get; set; }
         public DateTimeOffset? RevokedAt { get; set; }
         public string? RevokedReason { get; set; }
 
