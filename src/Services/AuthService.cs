@@ -4,6 +4,7 @@ using Mitevex.ResourceManagement.Abstractions.Providers;
 using Mitevex.ResourceManagement.Abstractions.Services;
 using Mitevex.ResourceManagement.Contracts.Models.Requests;
 using Mitevex.ResourceManagement.Contracts.Models.Responses;
+using Mitevex.ResourceManagement.Domain.Models;
 using Mitevex.ResourceManagement.Options;
 
 namespace Mitevex.ResourceManagement.Services;
@@ -44,7 +45,7 @@ public class AuthService : IAuthService
             var authProvider = await _tenantService.GetDefaultAuthProvider(request.TenantId);
             var provider = _providerFactory.GetProvider(_serviceProvider, authProvider);
 
-            Domain.Models.UserInfo userInfo;
+            UserInfo userInfo;
             
             // Аутентификация в зависимости от типа провайдера
             if (authProvider.Equals("cryptopro", StringComparison.OrdinalIgnoreCase))
@@ -65,7 +66,7 @@ public class AuthService : IAuthService
             }
             else
             {
-                _logger.LogError("", []);
+                _logger.LogError("");
                 throw new ArgumentException($"Неподдерживаемый провайдер: {authProvider}");
             }
             
@@ -81,14 +82,14 @@ public class AuthService : IAuthService
                 ExpiresIn = _tokenConfig.AccessTokenExpirationMinutes
             };
         }
-        catch (UnauthorizedAccessException ex)
+        catch (UnauthorizedAccessException)
         {
-            _logger.LogError("Ошибка аутентификации", []);
+            _logger.LogError("Ошибка аутентификации");
             return null;
         }
-        catch (ArgumentException ex)
+        catch (ArgumentException)
         {
-            _logger.LogError("Некорректные параметры запроса", []);
+            _logger.LogError("Некорректные параметры запроса");
             return null;
         }
     }
@@ -100,14 +101,14 @@ public class AuthService : IAuthService
             // Проверяем валидность refresh токена
             if (!await _tokenService.IsRefreshTokenValid(request.RefreshToken))
             {
-                _logger.LogError("Недействительный refresh токен", []);
+                _logger.LogError("Недействительный refresh токен");
                     return null;
             }
 
             // Помечаем refresh токен как использованный
             if (!await _tokenService.UseRefreshToken(request.RefreshToken, clientIp))
             {
-                _logger.LogError("Не удалось использовать токен", []);
+                _logger.LogError("Не удалось использовать токен");
                 return null;
             }
 
@@ -115,7 +116,7 @@ public class AuthService : IAuthService
             var refreshToken = await _refreshTokenRepository.GetByToken(request.RefreshToken);
             if (refreshToken == null)
             {
-                _logger.LogError("Refresh токен не найден", []);
+                _logger.LogError("Refresh токен не найден");
                 return null;
             }
 
@@ -123,7 +124,7 @@ public class AuthService : IAuthService
             var userInfo = await _userService.GetUserById(refreshToken.UserId);
             if (userInfo == null)
             {
-                _logger.LogError("Пользователь не найден", []);
+                _logger.LogError("Пользователь не найден");
                 return null;
             }
             
@@ -140,13 +141,13 @@ public class AuthService : IAuthService
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "Ошибка при обновлении токенов", []);
+            _logger.LogError(ex, "Ошибка при обновлении токенов");
         }
 
         return null;
     }
 
-    public async Task<Domain.Models.UserInfo> IntrospectTokenAsync(TokenIntrospectionRequest request)
+    public async Task<UserInfo> IntrospectTokenAsync(TokenIntrospectionRequest request)
     {
         var userInfo = await _tokenService.ValidateToken(request.Token);
         return userInfo;
