@@ -9,12 +9,12 @@ namespace Mitevex.ResourceManagement.Services;
 public class UserService : IUserService
 {
     private readonly UserManager<User> _userManager;
-    private readonly IAuthorizationService _authService;
+    private readonly IAuthorizationService _authorizationService;
 
-    public UserService(UserManager<User> userManager, IAuthorizationService authService)
+    public UserService(UserManager<User> userManager, IAuthorizationService authorizationService)
     {
         _userManager = userManager;
-        _authService = authService;
+        _authorizationService = authorizationService;
     }
 
     public async Task<UserInfo?> GetUserByExternalId(string externalId, Guid tenantId)
@@ -29,8 +29,8 @@ public class UserService : IUserService
         if (user == null)
             return null;
 
-        var roles = await _authService.GetUserRoles(userId, user.TenantId);
-        var permissions = await _authService.GetUserPermissions(userId, user.TenantId);
+        var roles = await _authorizationService.GetUserRoles(userId, user.TenantId);
+        var permissions = await _authorizationService.GetUserPermissions(userId, user.TenantId);
         
         return new UserInfo
         {
@@ -103,6 +103,6 @@ public class UserService : IUserService
         if (user == null)
             return new List<string>();
         
-        return await _authService.GetUserPermissions(userId, user.TenantId);
+        return await _authorizationService.GetUserPermissions(userId, user.TenantId);
     }
 }
