@@ -103,7 +103,7 @@ public class TokenService : ITokenService
 				ClockSkew = TimeSpan.Zero
 			};
 
-			var principal = tokenHandler.ValidateToken(token, validationParameters, out var validatedToken);
+			var principal = tokenHandler.ValidateToken(token, validationParameters, out _);
 			
 			var userId = Guid.Parse(principal.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? string.Empty);
 			var email = principal.FindFirst(ClaimTypes.Email)?.Value ?? string.Empty;

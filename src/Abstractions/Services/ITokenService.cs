@@ -15,7 +15,7 @@ namespace Mitevex.ResourceManagement.Abstractions.Services
         /// Генерирует refresh token для пользователя
         /// </summary>
         /// <param name="userId">Идентификатор пользователя в системе</param>
-        /// <param name="requestedFromIp">IP-адрес, с которого запрян токен (опционально)</param>
+        /// <param name="requestedFromIp">IP-адрес, с которого запрошен токен (опционально)</param>
         /// <param name="subject">Дополнительная информация о токене (опционально)</param>
         /// <returns>Refresh token</returns>
         Task<string> GenerateRefreshToken(Guid userId, Guid tenantId, string? requestedFromIp = null, string? subject = null);
@@ -51,7 +51,7 @@ namespace Mitevex.ResourceManagement.Abstractions.Services
         /// Использует refresh token, помечая его как использованный
         /// </summary>
         /// <param name="refreshToken">Refresh token для использования</param>
-        /// <param name="usedFromIp">IP-адрес, с которого вызван использование (опционально)</param>
+        /// <param name="usedFromIp">IP-адрес, с которого вызвано использование (опционально)</param>
         /// <returns>true - если токен успешно использован, иначе false</returns>
         Task<bool> UseRefreshToken(string refreshToken, string? usedFromIp = null);
 
